@@ -3,7 +3,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Threading;
 using ActivityTimerService.Model;
-using ActivityTimerWPF.Model;
 using System.Windows.Browser;
 using System.Data.Services.Client;
 using System.Collections.ObjectModel;
@@ -13,8 +12,6 @@ using SilverlightCRMHelper.Model;
 using System.Windows;
 using SilverlightCRMHelper;
 using System.Windows.Controls;
-using SilverlightCRMHelper.Catalog;
-using SilverlightCRMHelper.MetaData;
 
 namespace ActivityTimerApp.ViewModel
 {
