@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
 using ActivityTimerApp.ViewModel;
 using Crm;
 using Xunit;
@@ -30,6 +31,20 @@ namespace ActivityTimerApp.Tests
         public static ActivityTimerViewModel ViewModel
         {
             get { return (ActivityTimerViewModel)((MainPage)Application.Current.RootVisual).DataContext; }
+        }
+
+        /// <summary>Begins behind the licence check: does what the licensing callback does on a valid record</summary>
+        public static ActivityTimerViewModel BehindLicence(FormPage page)
+        {
+            typeof(ActivityTimerViewModel).GetMethod("LoadCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ViewModel, null);
+            Drain(page);
+            return ViewModel;
+        }
+
+        public static void Click(string button)
+        {
+            StackPanel buttons = (StackPanel)((StackPanel)((MainPage)Application.Current.RootVisual).Content).Children[1];
+            ((Button)buttons.Children.Find(b => ((Button)b).Content.Equals(button))).Click();
         }
 
         /// <summary>Runs what is queued on the page's UI thread so far</summary>

@@ -41,6 +41,7 @@ namespace ActivityTimerApp.ViewModel
             set { _service = value; }
         }
         private ATContext DataContext;
+        private DispatcherTimer _timer;
 
         private TimeSpan _timeSpan;
         private lantebex_activitytimersettings _setting;
@@ -396,6 +397,13 @@ namespace ActivityTimerApp.ViewModel
         {
             isLoaded = true;
             _loadCompleted = true;
+            if (_timer == null)
+            {
+                _timer = new DispatcherTimer();
+                _timer.Interval = TimeSpan.FromSeconds(1);
+                _timer.Tick += new EventHandler(timer_Tick);
+                _timer.Start();
+            }
             if (Utilities.Ftype == Guid.Empty)
             {
                 /// If Auto start is selected activity timer will be filled
@@ -424,6 +432,15 @@ namespace ActivityTimerApp.ViewModel
                     CalucaltedTimeSpan = TimeSpan.FromMinutes(Duration);
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds a second to the CalucaltedTimeSpan while the timer runs
+        /// </summary>
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            if (IsStarted)
+                CalucaltedTimeSpan = CalucaltedTimeSpan.Add(TimeSpan.FromSeconds(1));
         }
 
         public void StopOperation()
