@@ -73,6 +73,8 @@ namespace ActivityTimerApp
                 _organizationName = GetOrganization();
                 _serviceUrl = GetServerUrl();
             }
+            else
+                return;
             ScriptObject Xrm = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("Xrm"));
             ScriptObject Page = (ScriptObject)Xrm.GetProperty("Page");
             ScriptObject data = (ScriptObject)Page.GetProperty("data");
