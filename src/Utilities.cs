@@ -75,7 +75,7 @@ namespace ActivityTimerApp
             }
             else
                 return;
-            ScriptObject Xrm = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("Xrm"));
+            ScriptObject Xrm = (ScriptObject)HtmlPage.Window.GetProperty("Xrm");
             ScriptObject Page = (ScriptObject)Xrm.GetProperty("Page");
             ScriptObject data = (ScriptObject)Page.GetProperty("data");
             ScriptObject entity = (ScriptObject)data.GetProperty("entity");
@@ -159,7 +159,7 @@ namespace ActivityTimerApp
         {
             try
             {
-                ScriptObject Xrm = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("Xrm"));
+                ScriptObject Xrm = (ScriptObject)HtmlPage.Window.GetProperty("Xrm");
                 ScriptObject Page = (ScriptObject)Xrm.GetProperty("Page");
                 ScriptObject context = (ScriptObject)Page.GetProperty("context");
                 return context;
@@ -178,7 +178,7 @@ namespace ActivityTimerApp
         {
             try
             {
-                ScriptObject Xrm = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("Xrm"));
+                ScriptObject Xrm = (ScriptObject)HtmlPage.Window.GetProperty("Xrm");
                 ScriptObject Page = (ScriptObject)Xrm.GetProperty("Page");
                 ScriptObject attributes = (ScriptObject)Page.Invoke("getAttribute", new object[] { AttributeName });
                 object value = attributes.Invoke("getValue");
@@ -191,7 +191,7 @@ namespace ActivityTimerApp
         }
         public static void SetAttributeValue(string strAttribute, object value)
         {
-            ScriptObject Xrm = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("Xrm"));
+            ScriptObject Xrm = (ScriptObject)HtmlPage.Window.GetProperty("Xrm");
             ScriptObject Page = (ScriptObject)Xrm.GetProperty("Page");
             ScriptObject attributes = (ScriptObject)Page.Invoke("getAttribute", new object[] { strAttribute });
             attributes.Invoke("setValue", new object[] { value });
