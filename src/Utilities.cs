@@ -10,7 +10,7 @@ namespace ActivityTimerApp
         private static int _formState;
         private static string _entityName;
         private static bool _isStop;
-        static Guid ftype;
+        static Guid entityId;
         private static string _serviceUrl;
 
         private static string _organizationName;
@@ -24,10 +24,10 @@ namespace ActivityTimerApp
             get { return _entityName; }
             set { _entityName = value; }
         }
-        public static System.Guid Ftype
+        public static System.Guid EntityId
         {
-            get { return ftype; }
-            set { ftype = value; }
+            get { return entityId; }
+            set { entityId = value; }
         }
 
         public static string ServiceUrl
@@ -82,7 +82,7 @@ namespace ActivityTimerApp
 
             string guid = (string)entity.Invoke("getId");
             if (guid != null && guid != string.Empty)
-                Ftype = new Guid(guid);
+                EntityId = new Guid(guid);
 
             Utilities.EntityName = GetEntityType();
             ScriptObject ui = (ScriptObject)Page.GetProperty("ui");

@@ -22,7 +22,7 @@ namespace ActivityTimerApp.Tests
             FormPage page = new FormPage(file);
             typeof(ViewModelLocator).GetField("_activityTimerViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             page.Start(new App());
-            Utilities.Ftype = Guid.Empty;
+            Utilities.EntityId = Guid.Empty;
             Utilities.Init();
             page.Pump(() => page.ControlHidden);
             return page;

@@ -38,7 +38,7 @@ namespace ActivityTimerApp.Tests
             });
 
             Assert.Equal(serviceUrl, Utilities.ServiceUrl);
-            Assert.Equal(id == "" ? Guid.Empty : new Guid(id), Utilities.Ftype);
+            Assert.Equal(id == "" ? Guid.Empty : new Guid(id), Utilities.EntityId);
             Assert.Equal("task", Utilities.EntityName);
             Assert.Equal(3, Utilities.FormState);
         }

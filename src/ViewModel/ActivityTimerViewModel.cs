@@ -404,7 +404,7 @@ namespace ActivityTimerApp.ViewModel
                 _timer.Tick += new EventHandler(timer_Tick);
                 _timer.Start();
             }
-            if (Utilities.Ftype == Guid.Empty)
+            if (Utilities.EntityId == Guid.Empty)
             {
                 /// If Auto start is selected activity timer will be filled
                 if (Setting.lantebex_AutoTimer == true)
@@ -450,7 +450,7 @@ namespace ActivityTimerApp.ViewModel
             if ((Setting != null && Setting.lantebex_Notes != null && (bool)Setting.lantebex_Notes ) && (Utilities.FormState != 1))
             {
                 Window = HtmlPage.Window;
-                HtmlPage.Window.Invoke("openStdDlg", string.Format("{0}/WebResources/mtcat_AddNotes.html?id={1}&typename={2}&data={3}", Utilities.ServiceUrl, Utilities.Ftype,Utilities.EntityName,this.CalucaltedTimeSpan.TotalMinutes), Window, 500, 400, true, true);
+                HtmlPage.Window.Invoke("openStdDlg", string.Format("{0}/WebResources/mtcat_AddNotes.html?id={1}&typename={2}&data={3}", Utilities.ServiceUrl, Utilities.EntityId,Utilities.EntityName,this.CalucaltedTimeSpan.TotalMinutes), Window, 500, 400, true, true);
             }
             else
             {
