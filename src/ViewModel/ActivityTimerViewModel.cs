@@ -445,12 +445,9 @@ namespace ActivityTimerApp.ViewModel
 
         public void StopOperation()
         {
-            HtmlWindow Window;
-
             if ((Setting != null && Setting.lantebex_Notes != null && (bool)Setting.lantebex_Notes ) && (Utilities.FormState != 1))
             {
-                Window = HtmlPage.Window;
-                HtmlPage.Window.Invoke("openStdDlg", string.Format("{0}/WebResources/mtcat_AddNotes.html?id={1}&typename={2}&data={3}", Utilities.ServiceUrl, Utilities.EntityId,Utilities.EntityName,this.CalucaltedTimeSpan.TotalMinutes), Window, 500, 400, true, true);
+                HtmlPage.Window.Invoke("openStdDlg", string.Format("{0}/WebResources/mtcat_AddNotes.html?id={1}&typename={2}&data={3}", Utilities.ServiceUrl, Utilities.EntityId,Utilities.EntityName,this.CalucaltedTimeSpan.TotalMinutes), HtmlPage.Window, 500, 400, true, true);
             }
             else
             {
