@@ -12,8 +12,8 @@ namespace ActivityTimerApp.Converters
             //if value is null then startGui should be showing, i.e. it should be visible
             if (value is int)
             {
-                int isStopped = (int)value;
-                if (isStopped == 4)
+                int formType = (int)value;
+                if (formType == 4)
                     return Visibility.Collapsed;
             }
             if (value is bool)
